@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using game;
 using ProtoBuf;
@@ -39,9 +38,10 @@ public class GameProtoSerializerTests
     {
         GameRequest request = new GameRequest { messageType = "hi" };
         request.values.Add(new Value { datatype = Value.Datatype.String, strValue = "x" });
-        Assert.Equal("0A 02 68 69 12 05 08 07 12 01 78", Write(request));
+        string hex = "0A 02 68 69 12 05 08 07 12 01 78";
+        Assert.Equal(hex, Write(request));
 
-        GameRequest read = Read<GameRequest>("0A 02 68 69 12 05 08 07 12 01 78");
+        GameRequest read = Read<GameRequest>(hex);
         Assert.Equal("hi", read.messageType);
         Assert.Equal(Value.Datatype.String, Assert.Single(read.values).datatype);
         Assert.Equal("x", read.values[0].strValue);
