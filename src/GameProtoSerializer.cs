@@ -100,9 +100,9 @@ public sealed class GameProtoSerializer : TypeModel
                             SubItemToken token0 = ProtoReader.StartSubItem(source); 
                         // Each element starts from null, so list items are always new objects and
                         // are never merged.
-                        Value fieldValues = Read((Value)null, source); 
+                        Value fieldValue0 = Read((Value)null, source); 
                         ProtoReader.EndSubItem(token0, source);
-                            fieldValues0.Add(fieldValues);
+                            fieldValues0.Add(fieldValue0);
                         }
                         while (source.TryReadFieldHeader(readFieldNumber0));
                         break;
@@ -171,9 +171,9 @@ public sealed class GameProtoSerializer : TypeModel
                         {
                             // serialize submessage
                             SubItemToken token0 = ProtoReader.StartSubItem(source); 
-                        Value fieldValues = Read((Value)null, source); 
+                        Value fieldValue0 = Read((Value)null, source); 
                         ProtoReader.EndSubItem(token0, source);
-                            fieldValues0.Add(fieldValues);
+                            fieldValues0.Add(fieldValue0);
                         }
                         while (source.TryReadFieldHeader(readFieldNumber0));
                         break;
@@ -603,9 +603,9 @@ public sealed class GameProtoSerializer : TypeModel
                             SubItemToken token0 = ProtoReader.StartSubItem(source); 
                         // Each pair is read into a fresh object, so repeated field 1 entries never
                         // merge.
-                        ValuePair fieldValues = Read((ValuePair)null, source); 
+                        ValuePair fieldValue0 = Read((ValuePair)null, source); 
                         ProtoReader.EndSubItem(token0, source);
-                            fieldValues0.Add(fieldValues);
+                            fieldValues0.Add(fieldValue0);
                         }
                         while (source.TryReadFieldHeader(readFieldNumber0));
                         break;
@@ -693,9 +693,9 @@ public sealed class GameProtoSerializer : TypeModel
                         {
                             // serialize submessage
                             SubItemToken token0 = ProtoReader.StartSubItem(source); 
-                        Value fieldValues = Read((Value)null, source); 
+                        Value fieldValue0 = Read((Value)null, source); 
                         ProtoReader.EndSubItem(token0, source);
-                            fieldValues0.Add(fieldValues);
+                            fieldValues0.Add(fieldValue0);
                         }
                         while (source.TryReadFieldHeader(readFieldNumber0));
                         break;
