@@ -96,7 +96,7 @@ public sealed class GameProtoSerializer : TypeModel
                         int readFieldNumber0 = source.FieldNumber;
                         do
                         {
-                            // serialize submessage
+                            // deserialize submessage
                             SubItemToken token0 = ProtoReader.StartSubItem(source); 
                         // Each element starts from null, so list items are always new objects and
                         // are never merged.
@@ -169,7 +169,7 @@ public sealed class GameProtoSerializer : TypeModel
                         int readFieldNumber0 = source.FieldNumber;
                         do
                         {
-                            // serialize submessage
+                            // deserialize submessage
                             SubItemToken token0 = ProtoReader.StartSubItem(source); 
                         Value fieldValue0 = Read((Value)null, source); 
                         ProtoReader.EndSubItem(token0, source);
@@ -599,7 +599,7 @@ public sealed class GameProtoSerializer : TypeModel
                         int readFieldNumber0 = source.FieldNumber;
                         do
                         {
-                            // serialize submessage
+                            // deserialize submessage
                             SubItemToken token0 = ProtoReader.StartSubItem(source); 
                         // Each pair is read into a fresh object, so repeated field 1 entries never
                         // merge.
@@ -691,7 +691,7 @@ public sealed class GameProtoSerializer : TypeModel
                         int readFieldNumber0 = source.FieldNumber;
                         do
                         {
-                            // serialize submessage
+                            // deserialize submessage
                             SubItemToken token0 = ProtoReader.StartSubItem(source); 
                         Value fieldValue0 = Read((Value)null, source); 
                         ProtoReader.EndSubItem(token0, source);
