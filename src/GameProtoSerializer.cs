@@ -388,50 +388,43 @@ public sealed class GameProtoSerializer : TypeModel
                 case 3:
                     {
                         if (obj == null) ProtoReader.NoteObject(obj = new Value(), source);
-                        int fieldValueInt32 = source.ReadInt32();
-                        obj.int32Value = fieldValueInt32;
+                        obj.int32Value = source.ReadInt32();
                         break;
                     }
                 case 4:
                     {
                         if (obj == null) ProtoReader.NoteObject(obj = new Value(), source);
-                        uint fieldValueUInt32 = source.ReadUInt32();
-                        obj.uint32Value = fieldValueUInt32;
+                        obj.uint32Value = source.ReadUInt32();
                         break;
                     }
                 case 5:
                     {
                         if (obj == null) ProtoReader.NoteObject(obj = new Value(), source);
-                        long fieldValueInt64 = source.ReadInt64();
-                        obj.int64Value = fieldValueInt64;
+                        obj.int64Value = source.ReadInt64();
                         break;
                     }
                 case 6:
                     {
                         if (obj == null) ProtoReader.NoteObject(obj = new Value(), source);
-                        ulong fieldValueUInt64 = source.ReadUInt64();
-                        obj.uint64Value = fieldValueUInt64;
+                        obj.uint64Value = source.ReadUInt64();
                         break;
                     }
                 case 7:
                     {
                         if (obj == null) ProtoReader.NoteObject(obj = new Value(), source);
-                        double fieldValueDouble = source.ReadDouble();
-                        obj.doubleValue = fieldValueDouble;
+                        obj.doubleValue = source.ReadDouble();
                         break;
                     }
                 case 8:
                     {
                         if (obj == null) ProtoReader.NoteObject(obj = new Value(), source);
-                        float fieldValueSingle = source.ReadSingle();
-                        obj.floatValue = fieldValueSingle;
+                        obj.floatValue = source.ReadSingle();
                         break;
                     }
                 case 9:
                     {
                         if (obj == null) ProtoReader.NoteObject(obj = new Value(), source);
-                        bool fieldValueBoolean = source.ReadBoolean();
-                        obj.boolValue = fieldValueBoolean;
+                        obj.boolValue = source.ReadBoolean();
                         break;
                     }
                 case 10:
@@ -449,9 +442,8 @@ public sealed class GameProtoSerializer : TypeModel
                         if (obj == null) ProtoReader.NoteObject(obj = new Value(), source);
                         // The existing dictionary is handed to Read so that a second field 11, or
                         // a pre-filled object, merges into it instead of replacing it.
-                        ValueMap fieldValue0 = obj.dictionary; 
                     SubItemToken token0 = ProtoReader.StartSubItem(source); 
-                    ValueMap fieldValue = Read(fieldValue0, source); 
+                    ValueMap fieldValue = Read(obj.dictionary, source); 
                     ProtoReader.EndSubItem(token0, source);
                         // Read always returns an object, so the dictionary is set whenever field
                         // 11 appears, even if it holds no pairs.
@@ -676,9 +668,8 @@ public sealed class GameProtoSerializer : TypeModel
                         if (obj == null) ProtoReader.NoteObject(obj = new ValuePair(), source);
                         // This follows the same merge rule as the dictionary in Read(Value): an
                         // existing value receives the incoming fields.
-                        Value fieldValue0 = obj.value; 
                     SubItemToken token0 = ProtoReader.StartSubItem(source); 
-                    Value fieldValue = Read(fieldValue0, source); 
+                    Value fieldValue = Read(obj.value, source); 
                     ProtoReader.EndSubItem(token0, source);
                         if (fieldValue != null) obj.value = fieldValue;
                         break;
